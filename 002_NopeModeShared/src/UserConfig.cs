@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+
+namespace NopeMode.Shared
+{
+    /// <summary>
+    /// A configuration holds its schedules; the list is created empty and never replaced, so
+    /// callers edit it in place.
+    /// </summary>
+    [DataContract]
+    public class UserConfig
+    {
+        private List<Schedule> _schedules = new List<Schedule>();
+        public List<Schedule> Schedules => _schedules;
+
+        private string _proxyProtocol = "Stable";
+    }
+}
