@@ -17,6 +17,7 @@ public enum BlockLevel
 [Flags]
 public enum Day
 {
+    None = 0,
     Monday = 1 << 0,    // 1
     Tuesday = 1 << 1,   // 2
     Wednesday = 1 << 2, // 4

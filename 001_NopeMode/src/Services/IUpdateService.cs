@@ -14,7 +14,7 @@ public interface IUpdateService
     Task<bool> DownloadVerifyAndInstallAsync(
         UpdateManifest info,
         IProgress<(UpdateState state, double progress)> progress,
-        CancellationToken ct);
+        CancellationToken ct = default);
 }
 
 /// <summary>

@@ -24,12 +24,12 @@ public class ScheduleCheckService : HostedService, IRootHostedService
 
     protected override Task OnTick(CancellationToken cancellationToken)
     {
-        // One active schedule at AndroidPermanent level is enough; with no schedules, nothing
+        // One active schedule at Lockdown level is enough; with no schedules, nothing
         // happens.
         if (_configService.ActiveConfig.Schedules
             .Where(x => x.IsActive)
             .ToArray()
-            .Any(x => x.Level == BlockLevel.AndroidPermanent))
+            .Any(x => x.Level == BlockLevel.Lockdown))
         {
             _lockService.EnsureLocked();
         }

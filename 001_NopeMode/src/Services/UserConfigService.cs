@@ -138,7 +138,7 @@ public class UserConfigService : HostedService, IRootHostedService, IDisposable
         return response.Result;
     }
 
-    public async Task<bool> StopEditing(bool discard)
+    public async Task<bool> StopEditing(bool discard = false)
     {
         // Sending null tells the server to discard; otherwise the Draft is sent to be saved.
         var success = await _hubService.TryInvokeAsync<bool>(x => x.StopEditing(discard ? null : Draft));

@@ -30,12 +30,12 @@ namespace NopeMode.Components.Pages
                 _scheduleDraft.Days switch
                 {
                     Day.None => false,
-                    Day.All => true,
+                    Day.AllDays => true,
                     _ => null
                 };
             // `??` binds tighter than `?:`, so null counts as true and selects every day; false
             // clears them all.
-            set => _scheduleDraft.Days = value ?? true ? Day.All : Day.None;
+            set => _scheduleDraft.Days = value ?? true ? Day.AllDays : Day.None;
         }
 
         protected override Task OnInitializedAsync()
@@ -54,7 +54,7 @@ namespace NopeMode.Components.Pages
                 {
                     Name = "New schedule",
                     AllDay = true,
-                    Days = Day.All,
+                    Days = Day.AllDays,
                 };
                 _isNew = true;
             }

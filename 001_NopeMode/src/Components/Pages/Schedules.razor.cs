@@ -191,12 +191,12 @@ public class Schedules : ReactiveComponent
     }
 
     /// <summary>
-    /// None and Everyday are checked first so they read as words rather than a list of day names.
+    /// None and AllDays are checked first so they read as words rather than a list of day names.
     /// </summary>
     private static string FormatDays(Day days)
     {
         if (days == Day.None) return "No days selected";
-        if (days == Day.Everyday) return "Every day";
+        if (days == Day.AllDays) return "Every day";
 
         var parts = new List<string>();
         // Only bits 0 to 6 are read, in ascending bit order, whatever order the flags were set in.

@@ -148,10 +148,10 @@ public class Settings : ReactiveComponent
             case EditModeEnterResult.Success:
                 _error = null;
                 break;
-            case EditModeEnterResult.IncorrectCode:
+            case EditModeEnterResult.InvalidAdminCode:
                 _error = "Invalid admin code.";
                 break;
-            case EditModeEnterResult.InConflict:
+            case EditModeEnterResult.LockHeldByAnotherDevice:
                 _error = "Another user is already editing the configuration.";
                 break;
             // A null result is reported as the device being offline.
