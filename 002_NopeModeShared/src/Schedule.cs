@@ -9,7 +9,7 @@ namespace NopeMode.Shared;
 public class Schedule
 {
     private Guid _id = Guid.NewGuid();
-    public Guid Id => _id;
+    public Guid Id { get => _id; init => _id = value; }
     public string Name { get; set; } = string.Empty;
     public BlockLevel Level { get; set; } = BlockLevel.Nsfw;
     public Day Days { get; set; } = Day.AllDays;
