@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.Extensions.DependencyInjection;
 using NopeMode.Common.Hosted.Base;
 using NopeMode.Services;
@@ -17,6 +18,9 @@ public static class MauiProgram
         builder.Services.AddSingleton<AppConfigService>();
         builder.Services.AddSingleton<RemotingClientService>();
         builder.Services.AddSingleton<AuthService>();
+        builder.Services.AddSingleton<AuthenticationStateProvider, AppAuthenticationStateProvider>();
+        builder.Services.AddSingleton<ILockService, LockService>();
+        builder.Services.AddSingleton<IUpdateService, UpdateService>();
         builder.Services.AddSingleton<ServiceHost>();
         AddRootHostedService<HubConnectionService>(builder.Services);
         AddRootHostedService<UserConfigService>(builder.Services);

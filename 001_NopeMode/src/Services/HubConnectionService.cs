@@ -130,16 +130,18 @@ public class HubConnectionService : HostedService, IRootHostedService
 
     protected override async Task OnTick(CancellationToken cancellationToken)
     {
+        // Taken before Reconnect, whose own OnStateChanged already records the new state.
+        var lastState = _lastState;
         if (State == HubConnectionState.Disconnected)
         {
             await Reconnect();
         }
 
-        if (_lastState == State) return;
+        if (lastState == State) return;
 
         // Also catches the first connect made by Reconnect, which does not raise OnConnected
         // itself.
-        if (_lastState != HubConnectionState.Connected && State == HubConnectionState.Connected)
+        if (lastState != HubConnectionState.Connected && State == HubConnectionState.Connected)
             OnConnected?.Invoke();
 
         OnStateChanged?.Invoke();

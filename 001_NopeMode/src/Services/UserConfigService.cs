@@ -67,7 +67,11 @@ public class UserConfigService : HostedService, IRootHostedService, IDisposable
         // Server pushes replace ActiveConfig directly, even while a Draft is being edited.
         _remotingClientService.OnConfigUpdated += ApplyReceivedConfig;
         _authService.OnLoggedOut += AuthServiceOnOnLoggedOut;
+        // Each (re)connect fetches the latest config, so a newly signed-in device enforces it.
+        _hubService.OnConnected += HubServiceOnConnected;
     }
+
+    private void HubServiceOnConnected() => _ = Refresh();
 
     /// <summary>
     /// Logging out only ends the edit session locally; ActiveConfig and Draft are kept as they are.
@@ -155,6 +159,7 @@ public class UserConfigService : HostedService, IRootHostedService, IDisposable
     {
         _remotingClientService.OnConfigUpdated -= ApplyReceivedConfig;
         _authService.OnLoggedOut -= AuthServiceOnOnLoggedOut;
+        _hubService.OnConnected -= HubServiceOnConnected;
     }
 
     private static UserConfig DeepClone(UserConfig source)
