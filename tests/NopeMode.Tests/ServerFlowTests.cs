@@ -54,6 +54,10 @@ public class ServerFlowTests
         Assert.Equal((schedule.Id, "Night", BlockLevel.Lockdown, Day.Monday | Day.Friday, false, schedule.Start, schedule.End, ScheduleApplication.Android),
             (received.Id, received.Name, received.Level, received.Days, received.AllDay, received.Start, received.End, received.AppliesTo));
 
+        // A device that signs in later fetches the saved config when it connects.
+        var laptop = await Device.SignedIn(email, "laptop");
+        await TestEnvironment.Until(() => laptop.Config.ActiveConfig.Schedules.Count == 1);
+
         // The tablet edits the saved schedule and discards: the server keeps what was saved.
         Assert.Equal(EditModeEnterResult.Success, await tablet.Config.TryStartEditing("1234"));
         tablet.Config.Draft.Schedules[0].Name = "Changed";
