@@ -78,10 +78,13 @@ public static class ServerApp
             return Results.Ok();
         });
 
+        // The update is the file named by the setting UPDATE_PACKAGE, while it is there.
+        string? Package() => app.Configuration["UPDATE_PACKAGE"] is { Length: > 0 } path && File.Exists(path) ? Path.GetFullPath(path) : null;
+
         app.MapGet("/api/update/manifest", async () =>
         {
-            var path = app.Configuration["UPDATE_PACKAGE"];
-            if (string.IsNullOrEmpty(path) || !File.Exists(path))
+            var path = Package();
+            if (path is null)
             {
                 return Results.NotFound();
             }
@@ -94,12 +97,7 @@ public static class ServerApp
         });
 
         app.MapGet("/api/update/apk", () =>
-        {
-            var path = app.Configuration["UPDATE_PACKAGE"];
-            return string.IsNullOrEmpty(path) || !File.Exists(path)
-                ? Results.NotFound()
-                : Results.File(Path.GetFullPath(path), "application/vnd.android.package-archive");
-        });
+            Package() is { } path ? Results.File(path, "application/vnd.android.package-archive") : Results.NotFound());
 
         app.MapHub<RemotingHub>("/hubs/remoting");
         return app;

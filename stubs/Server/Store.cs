@@ -76,8 +76,7 @@ public class Store(IHubContext<RemotingHub, IRemotingClient> hub)
             [
                 new Claim(ClaimTypes.NameIdentifier, user.Id.ToString()),
                 new Claim(ClaimTypes.Name, user.Email),
-                new Claim("tguid", deviceId.ToString()),
-                new Claim("jti", Guid.NewGuid().ToString())
+                new Claim("tguid", deviceId.ToString())
             ],
             signingCredentials: new SigningCredentials(_signingKey, SecurityAlgorithms.HmacSha256));
         var session = new Session(new JwtSecurityTokenHandler().WriteToken(jwt), user, deviceName, deviceId);
