@@ -25,10 +25,9 @@ public class ScheduleCheckServiceTests
     [Fact]
     public async Task ActiveLockdownLocksEverySecond_OtherLevelsOrInactiveDoNot()
     {
-        var today = (Day)(1 << (((int)DateTime.Now.DayOfWeek + 6) % 7));
         var idle = await Check(
             new Schedule { Level = BlockLevel.Nsfw },
-            new Schedule { Level = BlockLevel.Lockdown, Days = Day.AllDays & ~today });
+            new Schedule { Level = BlockLevel.Lockdown, Days = Day.AllDays & ~ScheduleTests.Today });
         var locking = await Check(new Schedule { Level = BlockLevel.Lockdown });
 
         await TestEnvironment.Until(() => locking.Locks >= 2);

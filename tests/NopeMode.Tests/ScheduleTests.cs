@@ -4,7 +4,7 @@ namespace NopeMode.Tests;
 
 public class ScheduleTests
 {
-    private static readonly Day Today = (Day)(1 << (((int)DateTime.Now.DayOfWeek + 6) % 7));
+    internal static readonly Day Today = (Day)(1 << (((int)DateTime.Now.DayOfWeek + 6) % 7));
 
     private static TimeOnly Now(int minutes) => TimeOnly.FromDateTime(DateTime.Now).AddMinutes(minutes);
 
