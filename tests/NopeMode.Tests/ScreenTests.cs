@@ -212,6 +212,11 @@ public class ScreenTests : AppTest
         Assert.Equal(("Night", false, new TimeOnly(22, 0), new TimeOnly(6, 30), BlockLevel.Lockdown),
             (saved.Name, saved.AllDay, saved.Start, saved.End, saved.Level));
 
+        var reopened = Context.Render<ScheduleEdit>(p => p.Add(x => x.Id, saved.Id));
+        Assert.Equal("Night", reopened.Find("input[type=text]").GetAttribute("value"));
+        await reopened.Button("Save").ClickAsync(Click);
+        Assert.Single(Get<UserConfigService>().Draft.Schedules);
+
         var edit = Context.Render<ScheduleEdit>();
         edit.Find("input[type=text]").Change("Changed");
         await edit.Button("Cancel").ClickAsync(Click);

@@ -42,8 +42,8 @@ namespace NopeMode.Components.Pages
         {
             if (Id is not null)
             {
-                var existing = UserConfigService.ActiveConfig.Schedules.FirstOrDefault(x => x.Id == Id);
-                // Edits go to a copy so the active config is untouched until save. An unknown id
+                var existing = UserConfigService.VisibleConfig.Schedules.FirstOrDefault(x => x.Id == Id);
+                // Edits go to a copy so the visible config is untouched until save. An unknown id
                 // gives a blank schedule that is still saved as an edit.
                 _scheduleDraft = existing is null ? new() : DeepClone(existing);
                 _isNew = false;
