@@ -25,10 +25,7 @@ public class HostedServiceTests
 
         await service.Start();
         Assert.True(service.IsRunning);
-        var deadline = DateTime.UtcNow.AddSeconds(5);
-        while (Volatile.Read(ref service.Ticks) < 4 && DateTime.UtcNow < deadline)
-            await Task.Delay(10);
-        Assert.True(service.Ticks >= 4);
+        await TestEnvironment.Until(() => Volatile.Read(ref service.Ticks) >= 4);
 
         await service.Stop();
         Assert.False(service.IsRunning);
