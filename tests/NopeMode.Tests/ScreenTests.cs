@@ -28,6 +28,7 @@ public class ScreenTests : AppTest
     {
         await TestEnvironment.StartServer();
         var cut = Context.Render<Register>();
+        Assert.All(cut.FindAll("input"), i => Assert.Equal("", i.GetAttribute("value")));
         Type(cut, $"{Guid.NewGuid()}@test", "pw", "other", "code");
 
         await cut.Button("Create account").ClickAsync(Click);
@@ -48,6 +49,7 @@ public class ScreenTests : AppTest
         var other = await Device.SignedIn(email, "phone");
         var cut = Context.Render<Login>();
         Assert.Equal(Microsoft.Maui.Devices.DeviceInfo.Name, cut.FindAll("input")[2].GetAttribute("value"));
+        Assert.All(cut.FindAll("input").Take(2), i => Assert.Equal("", i.GetAttribute("value")));
 
         Type(cut, email, "wrong", "phone");
         await cut.Button("Sign in").ClickAsync(Click);

@@ -17,8 +17,8 @@ public class Login : ComponentBase
     [Inject] private AuthService Auth { get; set; } = default!;
 
     private string _newDeviceName = DeviceInfo.Name;
-    private string _email = "asdf@asdf.com";
-    private string _password = "asd";
+    private string _email = string.Empty;
+    private string _password = string.Empty;
     private bool _busy;
     private string? _error;
     private bool _needsDeviceLogoutConfirm;

@@ -25,14 +25,14 @@ namespace NopeMode.Components.Pages
         bool _busy;
         string? _error;
 
-        string _confirm = "asd";
-        string _adminCode = "asd";
+        string _confirm = string.Empty;
+        string _adminCode = string.Empty;
         RegisterModel _model = new();
 
         class RegisterModel
         {
-            public string Email { get; set; } = "asdf@asdf.com";
-            public string Password { get; set; } = "asd";
+            public string Email { get; set; } = string.Empty;
+            public string Password { get; set; } = string.Empty;
         }
 
         private const string Styles =
