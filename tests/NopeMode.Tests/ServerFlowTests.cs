@@ -64,6 +64,12 @@ public class ServerFlowTests
         Assert.True(await tablet.Config.StopEditing(discard: true));
         await phone.Config.Refresh();
         Assert.Equal([(schedule.Id, "Night")], phone.Config.ActiveConfig.Schedules.Select(s => (s.Id, s.Name)));
+
+        // A device that cannot reach the server keeps its cached config.
+        var offline = new Device();
+        Assert.False(await offline.Config.Refresh());
+        Assert.Equal(schedule.Id, Assert.Single(offline.Config.ActiveConfig.Schedules).Id);
+        Assert.Single(new Device().Config.ActiveConfig.Schedules);
     }
 
     [Fact]

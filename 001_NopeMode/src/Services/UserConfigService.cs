@@ -87,14 +87,17 @@ public class UserConfigService : HostedService, IRootHostedService, IDisposable
     public async Task<bool> Refresh()
     {
         var config = await _hubService.TryInvokeAsync<UserConfig>(x => x.GetLatestConfig());
-        // A failed or empty call resets ActiveConfig to a blank config, and that blank config is
-        // also written to the cache.
-        ActiveConfig = config ?? new UserConfig();
+        // A failed or empty call keeps ActiveConfig and its cache as they are, and reports false.
+        if (config is null)
+        {
+            return false;
+        }
+
+        ActiveConfig = config;
 
         await _cacheService.SaveAsync(ConfigFileName, ActiveConfig);
         OnConfigUpdated?.Invoke();
 
-        // This always returns true, whether or not the server call succeeded.
         return true;
     }
 
