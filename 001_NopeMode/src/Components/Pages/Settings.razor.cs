@@ -139,9 +139,16 @@ public class Settings : ReactiveComponent
         await Auth.RequestLogout();
     }
     
+    /// <summary>
+    /// These handlers ignore clicks while a request is running; _busy disables the buttons until it
+    /// ends.
+    /// </summary>
     private async Task EnterEditAsync()
     {
+        if (_busy) return;
+        _busy = true;
         var result = await UserConfigService.TryStartEditing(_adminCode);
+        _busy = false;
 
         switch (result)
         {
@@ -167,12 +174,18 @@ public class Settings : ReactiveComponent
 
     private async Task SaveAndExitAsync()
     {
+        if (_busy) return;
+        _busy = true;
         // Leaving out discard is the save path; the discard button passes discard: true.
         await UserConfigService.StopEditing();
+        _busy = false;
     }
 
     private async Task DiscardAndExitAsync()
     {
+        if (_busy) return;
+        _busy = true;
         await UserConfigService.StopEditing(discard: true);
+        _busy = false;
     }
 }
