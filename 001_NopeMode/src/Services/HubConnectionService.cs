@@ -39,11 +39,12 @@ public class HubConnectionService : HostedService, IRootHostedService
         if (_hubConnection != null)
         {
             // Handlers are detached from the old connection so that its late events cannot fire
-            // against the replacement.
+            // against the replacement, and the old connection is disposed.
             _clientRegistration?.Dispose();
             _hubConnection.Closed -= OnHubConnectionOnClosed;
             _hubConnection.Reconnecting -= OnHubConnectionOnReconnecting;
             _hubConnection.Reconnected -= OnHubConnectionOnReconnected;
+            await _hubConnection.DisposeAsync();
         }
 
         // Without a token there is no point connecting; the service stays Disconnected and tries
