@@ -121,115 +121,115 @@ public class Login : ComponentBase
         }
     }
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "div");
-        __builder.AddAttribute(1, "class", "login-view");
-        __builder.OpenComponent<NopeMode.Components.Auth.AuthShell>(2);
-        __builder.AddComponentParameter(3, "Title", "Sign in");
-        __builder.AddAttribute(4, "ChildContent", (RenderFragment)(__builder2 =>
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "login-view");
+        builder.OpenComponent<NopeMode.Components.Auth.AuthShell>(2);
+        builder.AddComponentParameter(3, "Title", "Sign in");
+        builder.AddAttribute(4, "ChildContent", (RenderFragment)(content =>
         {
-            __builder2.OpenComponent<TextInput>(5);
-            __builder2.AddComponentParameter(6, "Label", "Email");
-            __builder2.AddComponentParameter(7, "Type", "email");
-            __builder2.AddComponentParameter(8, "Value", _email);
+            content.OpenComponent<TextInput>(5);
+            content.AddComponentParameter(6, "Label", "Email");
+            content.AddComponentParameter(7, "Type", "email");
+            content.AddComponentParameter(8, "Value", _email);
             // Null input is stored as an empty string, so the fields are never null when sent to
             // the service.
-            __builder2.AddComponentParameter(9, "ValueChanged", EventCallback.Factory.Create<string>(this, v => _email = v ?? string.Empty));
-            __builder2.CloseComponent();
-            __builder2.AddMarkupContent(10, "\n        <div style=\"height:8px\"></div>\n        ");
-            __builder2.OpenComponent<TextInput>(11);
-            __builder2.AddComponentParameter(12, "Label", "Password");
-            __builder2.AddComponentParameter(13, "Type", "password");
-            __builder2.AddComponentParameter(14, "Value", _password);
-            __builder2.AddComponentParameter(15, "ValueChanged", EventCallback.Factory.Create<string>(this, v => _password = v ?? string.Empty));
-            __builder2.CloseComponent();
-            __builder2.AddMarkupContent(16, "\n        <div style=\"height:8px\"></div>\n        ");
-            __builder2.OpenComponent<TextInput>(17);
-            __builder2.AddComponentParameter(18, "Label", "Device name");
-            __builder2.AddComponentParameter(19, "Type", "text");
-            __builder2.AddComponentParameter(20, "Value", _newDeviceName);
-            __builder2.AddComponentParameter(21, "ValueChanged", EventCallback.Factory.Create<string>(this, v => _newDeviceName = v ?? string.Empty));
-            __builder2.CloseComponent();
-            __builder2.AddMarkupContent(22, "\n\n        ");
-            __builder2.OpenElement(23, "div");
-            __builder2.AddAttribute(24, "class", "login-view-actions");
-            __builder2.OpenComponent<Button>(25);
-            __builder2.AddComponentParameter(26, "Variant", "primary");
+            content.AddComponentParameter(9, "ValueChanged", EventCallback.Factory.Create<string>(this, v => _email = v ?? string.Empty));
+            content.CloseComponent();
+            content.AddMarkupContent(10, "\n        <div style=\"height:8px\"></div>\n        ");
+            content.OpenComponent<TextInput>(11);
+            content.AddComponentParameter(12, "Label", "Password");
+            content.AddComponentParameter(13, "Type", "password");
+            content.AddComponentParameter(14, "Value", _password);
+            content.AddComponentParameter(15, "ValueChanged", EventCallback.Factory.Create<string>(this, v => _password = v ?? string.Empty));
+            content.CloseComponent();
+            content.AddMarkupContent(16, "\n        <div style=\"height:8px\"></div>\n        ");
+            content.OpenComponent<TextInput>(17);
+            content.AddComponentParameter(18, "Label", "Device name");
+            content.AddComponentParameter(19, "Type", "text");
+            content.AddComponentParameter(20, "Value", _newDeviceName);
+            content.AddComponentParameter(21, "ValueChanged", EventCallback.Factory.Create<string>(this, v => _newDeviceName = v ?? string.Empty));
+            content.CloseComponent();
+            content.AddMarkupContent(22, "\n\n        ");
+            content.OpenElement(23, "div");
+            content.AddAttribute(24, "class", "login-view-actions");
+            content.OpenComponent<Button>(25);
+            content.AddComponentParameter(26, "Variant", "primary");
             // Every action button is disabled while _busy is true. This mirrors the guards in the
             // handlers.
-            __builder2.AddComponentParameter(27, "Disabled", _busy);
-            __builder2.AddComponentParameter(28, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, SubmitAsync));
-            __builder2.AddAttribute(29, "ChildContent", (RenderFragment)(__builder3 =>
+            content.AddComponentParameter(27, "Disabled", _busy);
+            content.AddComponentParameter(28, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, SubmitAsync));
+            content.AddAttribute(29, "ChildContent", (RenderFragment)(label =>
             {
-                __builder3.AddContent(30, (_busy ? "Signing in..." : "Sign in"));
+                label.AddContent(30, (_busy ? "Signing in..." : "Sign in"));
             }));
-            __builder2.CloseComponent();
-            __builder2.AddMarkupContent(31, "\n            ");
-            __builder2.OpenComponent<Button>(32);
-            __builder2.AddComponentParameter(33, "Disabled", _busy);
-            __builder2.AddComponentParameter(34, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, GoToRegister));
-            __builder2.AddAttribute(35, "ChildContent", (RenderFragment)(__builder3 =>
+            content.CloseComponent();
+            content.AddMarkupContent(31, "\n            ");
+            content.OpenComponent<Button>(32);
+            content.AddComponentParameter(33, "Disabled", _busy);
+            content.AddComponentParameter(34, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, GoToRegister));
+            content.AddAttribute(35, "ChildContent", (RenderFragment)(label =>
             {
-                __builder3.AddContent(36, "Create account");
+                label.AddContent(36, "Create account");
             }));
-            __builder2.CloseComponent();
-            __builder2.AddMarkupContent(37, "\n            ");
-            __builder2.OpenComponent<Button>(38);
-            __builder2.AddComponentParameter(39, "Disabled", _busy);
-            __builder2.AddComponentParameter(40, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, DevLoginAsync));
-            __builder2.AddAttribute(41, "ChildContent", (RenderFragment)(__builder3 =>
+            content.CloseComponent();
+            content.AddMarkupContent(37, "\n            ");
+            content.OpenComponent<Button>(38);
+            content.AddComponentParameter(39, "Disabled", _busy);
+            content.AddComponentParameter(40, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, DevLoginAsync));
+            content.AddAttribute(41, "ChildContent", (RenderFragment)(label =>
             {
-                __builder3.AddContent(42, "Dev login");
+                label.AddContent(42, "Dev login");
             }));
-            __builder2.CloseComponent();
-            __builder2.CloseElement();
+            content.CloseComponent();
+            content.CloseElement();
             // The error box and the device prompt are independent, but a submit clears the error
             // before a prompt can appear, so they do not show together.
             if (!string.IsNullOrEmpty(_error))
             {
-                __builder2.OpenElement(43, "div");
-                __builder2.AddAttribute(44, "class", "login-view-alert");
-                __builder2.AddContent(45, _error);
-                __builder2.CloseElement();
+                content.OpenElement(43, "div");
+                content.AddAttribute(44, "class", "login-view-alert");
+                content.AddContent(45, _error);
+                content.CloseElement();
             }
             if (_needsDeviceLogoutConfirm)
             {
-                __builder2.OpenElement(46, "div");
-                __builder2.AddAttribute(47, "class", "login-view-confirm");
-                __builder2.AddMarkupContent(48, "<div>Device already exists. Log out other sessions for this device?</div>\n                ");
-                __builder2.OpenElement(49, "div");
-                __builder2.AddAttribute(50, "class", "login-view-actions");
-                __builder2.OpenComponent<Button>(51);
+                content.OpenElement(46, "div");
+                content.AddAttribute(47, "class", "login-view-confirm");
+                content.AddMarkupContent(48, "<div>Device already exists. Log out other sessions for this device?</div>\n                ");
+                content.OpenElement(49, "div");
+                content.AddAttribute(50, "class", "login-view-actions");
+                content.OpenComponent<Button>(51);
                 // A lambda is needed here because the handler takes the user's choice as an
                 // argument.
-                __builder2.AddComponentParameter(52, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ConfirmDeviceReplace(false)));
-                __builder2.AddAttribute(53, "ChildContent", (RenderFragment)(__builder3 =>
+                content.AddComponentParameter(52, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ConfirmDeviceReplace(false)));
+                content.AddAttribute(53, "ChildContent", (RenderFragment)(label =>
                 {
-                    __builder3.AddContent(54, "No");
+                    label.AddContent(54, "No");
                 }));
-                __builder2.CloseComponent();
-                __builder2.AddMarkupContent(55, "\n                    ");
-                __builder2.OpenComponent<Button>(56);
-                __builder2.AddComponentParameter(57, "Variant", "primary");
-                __builder2.AddComponentParameter(58, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ConfirmDeviceReplace(true)));
-                __builder2.AddAttribute(59, "ChildContent", (RenderFragment)(__builder3 =>
+                content.CloseComponent();
+                content.AddMarkupContent(55, "\n                    ");
+                content.OpenComponent<Button>(56);
+                content.AddComponentParameter(57, "Variant", "primary");
+                content.AddComponentParameter(58, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ConfirmDeviceReplace(true)));
+                content.AddAttribute(59, "ChildContent", (RenderFragment)(label =>
                 {
-                    __builder3.AddContent(60, "Yes");
+                    label.AddContent(60, "Yes");
                 }));
-                __builder2.CloseComponent();
-                __builder2.CloseElement();
-                __builder2.CloseElement();
+                content.CloseComponent();
+                content.CloseElement();
+                content.CloseElement();
             }
         }));
-        __builder.CloseComponent();
-        __builder.AddMarkupContent(61, "\n\n    ");
-        __builder.OpenComponent<RazorStyle.Style>(62);
-        __builder.AddAttribute(63, "ChildContent", (RenderFragment)(__builder2 =>
+        builder.CloseComponent();
+        builder.AddMarkupContent(61, "\n\n    ");
+        builder.OpenComponent<RazorStyle.Style>(62);
+        builder.AddAttribute(63, "ChildContent", (RenderFragment)(styleBuilder =>
         {
-            __builder2.AddMarkupContent(64, "\n        .login-view { }\n        .login-view-actions { display: flex; gap: var(--spacing-s, 8px); flex-wrap: wrap; }\n        .login-view-alert { margin-top: var(--spacing-s, 8px); padding: 10px; border: 1px solid #5a2a2a; background: #2a1b1b; color: #f88; border-radius: var(--radius-s, 6px); }\n        .login-view-confirm { margin-top: var(--spacing-s, 8px); padding: 10px; border: 1px solid #555; background: #161616; border-radius: var(--radius-s, 6px); display: flex; flex-direction: column; gap: var(--spacing-s, 8px); }\n    ");
+            styleBuilder.AddMarkupContent(64, "\n        .login-view { }\n        .login-view-actions { display: flex; gap: var(--spacing-s, 8px); flex-wrap: wrap; }\n        .login-view-alert { margin-top: var(--spacing-s, 8px); padding: 10px; border: 1px solid #5a2a2a; background: #2a1b1b; color: #f88; border-radius: var(--radius-s, 6px); }\n        .login-view-confirm { margin-top: var(--spacing-s, 8px); padding: 10px; border: 1px solid #555; background: #161616; border-radius: var(--radius-s, 6px); display: flex; flex-direction: column; gap: var(--spacing-s, 8px); }\n    ");
         }));
-        __builder.CloseComponent();
-        __builder.CloseElement();
+        builder.CloseComponent();
+        builder.CloseElement();
     }
 }

@@ -39,27 +39,27 @@ public class Chip : ComponentBase
 
     private string StateClass => Active ? "ui-chip-active" : string.Empty;
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "button");
+        builder.OpenElement(0, "button");
         // Empty optional classes leave extra spaces in the class list, which browsers ignore. For
         // example, a small active chip gets "ui-chip  ui-chip-small ui-chip-active".
-        __builder.AddAttribute(1, "class", "ui-chip " + VariantClass + " " + SizeClass + " " + StateClass);
+        builder.AddAttribute(1, "class", "ui-chip " + VariantClass + " " + SizeClass + " " + StateClass);
         // Blazor omits a boolean attribute when it is false, so only a true value renders
         // "disabled".
-        __builder.AddAttribute(2, "disabled", Disabled);
-        __builder.AddAttribute(3, "onclick", EventCallback.Factory.Create<MouseEventArgs>((object)this, OnClick));
+        builder.AddAttribute(2, "disabled", Disabled);
+        builder.AddAttribute(3, "onclick", EventCallback.Factory.Create<MouseEventArgs>((object)this, OnClick));
         // An explicit "button" type stops the chip from submitting an enclosing form when clicked.
-        __builder.AddAttribute(4, "type", "button");
-        __builder.AddContent(5, ChildContent);
-        __builder.CloseElement();
-        __builder.AddMarkupContent(6, "\n\n");
+        builder.AddAttribute(4, "type", "button");
+        builder.AddContent(5, ChildContent);
+        builder.CloseElement();
+        builder.AddMarkupContent(6, "\n\n");
         // The style block is rendered beside every chip instance rather than once per page.
-        __builder.OpenComponent<RazorStyle.Style>(7);
-        __builder.AddAttribute(8, "ChildContent", (RenderFragment)(__builder2 =>
+        builder.OpenComponent<RazorStyle.Style>(7);
+        builder.AddAttribute(8, "ChildContent", (RenderFragment)(styleBuilder =>
         {
-            __builder2.AddMarkupContent(9, "\n    .ui-chip {\n        appearance: none;\n        background: transparent;\n        color: var(--color-text);\n        border: 1px solid var(--color-border);\n        padding: var(--spacing-xs) var(--spacing-s);\n        border-radius: var(--radius-full);\n        cursor: pointer;\n        font-size: var(--font-size-s);\n        font-weight: 500;\n        transition: all var(--transition-normal);\n        user-select: none;\n        display: inline-flex;\n        align-items: center;\n        justify-content: center;\n        min-height: 32px;\n        white-space: nowrap;\n    }\n\n    .ui-chip:hover:not(:disabled) {\n        background: rgba(255, 255, 255, 0.05);\n        border-color: var(--color-text-muted);\n    }\n\n    .ui-chip.ui-chip-active {\n        border-color: var(--color-primary);\n        color: var(--color-primary);\n        background: rgba(45, 108, 223, 0.1);\n    }\n\n    .ui-chip.ui-chip-primary {\n        background: var(--color-primary);\n        border-color: var(--color-primary);\n        color: white;\n    }\n\n    .ui-chip.ui-chip-primary:hover:not(:disabled) {\n        background: var(--color-primary-hover);\n        border-color: var(--color-primary-hover);\n    }\n\n    .ui-chip.ui-chip-small {\n        padding: calc(var(--spacing-xs) / 2) var(--spacing-xs);\n        font-size: var(--font-size-xs);\n        min-height: 24px;\n    }\n\n    .ui-chip:disabled {\n        opacity: 0.5;\n        cursor: not-allowed;\n    }\n\n    .ui-chip:active:not(:disabled) {\n        transform: scale(0.98);\n    }\n");
+            styleBuilder.AddMarkupContent(9, "\n    .ui-chip {\n        appearance: none;\n        background: transparent;\n        color: var(--color-text);\n        border: 1px solid var(--color-border);\n        padding: var(--spacing-xs) var(--spacing-s);\n        border-radius: var(--radius-full);\n        cursor: pointer;\n        font-size: var(--font-size-s);\n        font-weight: 500;\n        transition: all var(--transition-normal);\n        user-select: none;\n        display: inline-flex;\n        align-items: center;\n        justify-content: center;\n        min-height: 32px;\n        white-space: nowrap;\n    }\n\n    .ui-chip:hover:not(:disabled) {\n        background: rgba(255, 255, 255, 0.05);\n        border-color: var(--color-text-muted);\n    }\n\n    .ui-chip.ui-chip-active {\n        border-color: var(--color-primary);\n        color: var(--color-primary);\n        background: rgba(45, 108, 223, 0.1);\n    }\n\n    .ui-chip.ui-chip-primary {\n        background: var(--color-primary);\n        border-color: var(--color-primary);\n        color: white;\n    }\n\n    .ui-chip.ui-chip-primary:hover:not(:disabled) {\n        background: var(--color-primary-hover);\n        border-color: var(--color-primary-hover);\n    }\n\n    .ui-chip.ui-chip-small {\n        padding: calc(var(--spacing-xs) / 2) var(--spacing-xs);\n        font-size: var(--font-size-xs);\n        min-height: 24px;\n    }\n\n    .ui-chip:disabled {\n        opacity: 0.5;\n        cursor: not-allowed;\n    }\n\n    .ui-chip:active:not(:disabled) {\n        transform: scale(0.98);\n    }\n");
         }));
-        __builder.CloseComponent();
+        builder.CloseComponent();
     }
 }

@@ -51,28 +51,28 @@ public class FloatingActionButton : ComponentBase
         _ => "ui-fab-bottom-right"
     };
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "button");
+        builder.OpenElement(0, "button");
         // The position class is never empty, but the size class may be, which leaves a harmless
         // double space.
-        __builder.AddAttribute(1, "class", "ui-fab " + SizeClass + " " + PositionClass);
-        __builder.AddAttribute(2, "title", Title);
+        builder.AddAttribute(1, "class", "ui-fab " + SizeClass + " " + PositionClass);
+        builder.AddAttribute(2, "title", Title);
         // A false value omits the attribute, so the button is only disabled when true.
-        __builder.AddAttribute(3, "disabled", Disabled);
-        __builder.AddAttribute(4, "onclick", EventCallback.Factory.Create<MouseEventArgs>((object)this, OnClick));
-        __builder.AddContent(5, ChildContent);
-        __builder.CloseElement();
-        __builder.AddMarkupContent(6, "\n\n");
-        __builder.OpenComponent<RazorStyle.Style>(7);
-        __builder.AddAttribute(8, "ChildContent", (RenderFragment)(__builder2 =>
+        builder.AddAttribute(3, "disabled", Disabled);
+        builder.AddAttribute(4, "onclick", EventCallback.Factory.Create<MouseEventArgs>((object)this, OnClick));
+        builder.AddContent(5, ChildContent);
+        builder.CloseElement();
+        builder.AddMarkupContent(6, "\n\n");
+        builder.OpenComponent<RazorStyle.Style>(7);
+        builder.AddAttribute(8, "ChildContent", (RenderFragment)(styleBuilder =>
         {
             // Bottom corners add --nav-height so the button sits above the navigation bar. Top
             // corners add --status-bar-height instead. Each corner also adds
             // env(safe-area-inset-*) for notched screens. The z-index falls back to 1000 when
             // --z-overlay is undefined.
-            __builder2.AddMarkupContent(9, "\n    .ui-fab {\n        position: fixed;\n        width: var(--fab-size);\n        height: var(--fab-size);\n        border-radius: var(--radius-full);\n        background: var(--color-primary);\n        color: white;\n        border: none;\n        font-size: 24px;\n        font-weight: 500;\n        cursor: pointer;\n        box-shadow: var(--shadow-l);\n        transition: all var(--transition-normal);\n        z-index: var(--z-overlay, 1000);\n        display: flex;\n        align-items: center;\n        justify-content: center;\n        user-select: none;\n    }\n\n    .ui-fab:hover:not(:disabled) {\n        background: var(--color-primary-hover);\n        transform: scale(1.05);\n        box-shadow: var(--shadow-l), 0 0 20px rgba(45, 108, 223, 0.3);\n    }\n\n    .ui-fab:active:not(:disabled) {\n        transform: scale(0.95);\n    }\n\n    .ui-fab:disabled {\n        opacity: 0.5;\n        cursor: not-allowed;\n    }\n\n    .ui-fab.ui-fab-small {\n        width: 40px;\n        height: 40px;\n        font-size: 18px;\n    }\n\n    .ui-fab.ui-fab-large {\n        width: 72px;\n        height: 72px;\n        font-size: 28px;\n    }\n\n    .ui-fab.ui-fab-bottom-right {\n        bottom: calc(var(--nav-height) + var(--fab-offset) + env(safe-area-inset-bottom));\n        right: calc(var(--fab-offset) + env(safe-area-inset-right));\n    }\n\n    .ui-fab.ui-fab-bottom-left {\n        bottom: calc(var(--nav-height) + var(--fab-offset) + env(safe-area-inset-bottom));\n        left: calc(var(--fab-offset) + env(safe-area-inset-left));\n    }\n\n    .ui-fab.ui-fab-top-right {\n        top: calc(var(--status-bar-height) + var(--fab-offset) + env(safe-area-inset-top));\n        right: calc(var(--fab-offset) + env(safe-area-inset-right));\n    }\n\n    .ui-fab.ui-fab-top-left {\n        top: calc(var(--status-bar-height) + var(--fab-offset) + env(safe-area-inset-top));\n        left: calc(var(--fab-offset) + env(safe-area-inset-left));\n    }\n");
+            styleBuilder.AddMarkupContent(9, "\n    .ui-fab {\n        position: fixed;\n        width: var(--fab-size);\n        height: var(--fab-size);\n        border-radius: var(--radius-full);\n        background: var(--color-primary);\n        color: white;\n        border: none;\n        font-size: 24px;\n        font-weight: 500;\n        cursor: pointer;\n        box-shadow: var(--shadow-l);\n        transition: all var(--transition-normal);\n        z-index: var(--z-overlay, 1000);\n        display: flex;\n        align-items: center;\n        justify-content: center;\n        user-select: none;\n    }\n\n    .ui-fab:hover:not(:disabled) {\n        background: var(--color-primary-hover);\n        transform: scale(1.05);\n        box-shadow: var(--shadow-l), 0 0 20px rgba(45, 108, 223, 0.3);\n    }\n\n    .ui-fab:active:not(:disabled) {\n        transform: scale(0.95);\n    }\n\n    .ui-fab:disabled {\n        opacity: 0.5;\n        cursor: not-allowed;\n    }\n\n    .ui-fab.ui-fab-small {\n        width: 40px;\n        height: 40px;\n        font-size: 18px;\n    }\n\n    .ui-fab.ui-fab-large {\n        width: 72px;\n        height: 72px;\n        font-size: 28px;\n    }\n\n    .ui-fab.ui-fab-bottom-right {\n        bottom: calc(var(--nav-height) + var(--fab-offset) + env(safe-area-inset-bottom));\n        right: calc(var(--fab-offset) + env(safe-area-inset-right));\n    }\n\n    .ui-fab.ui-fab-bottom-left {\n        bottom: calc(var(--nav-height) + var(--fab-offset) + env(safe-area-inset-bottom));\n        left: calc(var(--fab-offset) + env(safe-area-inset-left));\n    }\n\n    .ui-fab.ui-fab-top-right {\n        top: calc(var(--status-bar-height) + var(--fab-offset) + env(safe-area-inset-top));\n        right: calc(var(--fab-offset) + env(safe-area-inset-right));\n    }\n\n    .ui-fab.ui-fab-top-left {\n        top: calc(var(--status-bar-height) + var(--fab-offset) + env(safe-area-inset-top));\n        left: calc(var(--fab-offset) + env(safe-area-inset-left));\n    }\n");
         }));
-        __builder.CloseComponent();
+        builder.CloseComponent();
     }
 }

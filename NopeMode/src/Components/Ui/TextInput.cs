@@ -32,33 +32,33 @@ public class TextInput : ComponentBase
         await c.InvokeAsync(((object?)e.Value)?.ToString());
     }
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "label");
-        __builder.AddAttribute(1, "class", "ui-text-input");
-        __builder.OpenElement(2, "span");
-        __builder.AddAttribute(3, "class", "ui-text-input-label");
-        __builder.AddContent(4, Label);
-        __builder.CloseElement();
-        __builder.AddMarkupContent(5, "\n    ");
-        __builder.OpenElement(6, "input");
-        __builder.AddAttribute(7, "class", "ui-text-input-field");
-        __builder.AddAttribute(8, "type", Type);
+        builder.OpenElement(0, "label");
+        builder.AddAttribute(1, "class", "ui-text-input");
+        builder.OpenElement(2, "span");
+        builder.AddAttribute(3, "class", "ui-text-input-label");
+        builder.AddContent(4, Label);
+        builder.CloseElement();
+        builder.AddMarkupContent(5, "\n    ");
+        builder.OpenElement(6, "input");
+        builder.AddAttribute(7, "class", "ui-text-input-field");
+        builder.AddAttribute(8, "type", Type);
         // The field shows the parent's Value after each render. If the parent does not store the
         // value in ValueChanged, typed text is overwritten on the next render.
-        __builder.AddAttribute(9, "value", Value);
+        builder.AddAttribute(9, "value", Value);
         // The callback is created with this component as receiver, so this component re-renders
         // after each input.
-        __builder.AddAttribute(10, "oninput", EventCallback.Factory.Create<ChangeEventArgs>((object)this, (Func<ChangeEventArgs, Task>)OnInput));
+        builder.AddAttribute(10, "oninput", EventCallback.Factory.Create<ChangeEventArgs>((object)this, (Func<ChangeEventArgs, Task>)OnInput));
 
-        __builder.CloseElement();
-        __builder.CloseElement();
-        __builder.AddMarkupContent(11, "\n\n");
-        __builder.OpenComponent<RazorStyle.Style>(12);
-        __builder.AddAttribute(13, "ChildContent", (RenderFragment)(__builder2 =>
+        builder.CloseElement();
+        builder.CloseElement();
+        builder.AddMarkupContent(11, "\n\n");
+        builder.OpenComponent<RazorStyle.Style>(12);
+        builder.AddAttribute(13, "ChildContent", (RenderFragment)(styleBuilder =>
         {
-            __builder2.AddMarkupContent(14, "\n    .ui-text-input {\n        display: flex;\n        flex-direction: column;\n        gap: var(--spacing-s);\n    }\n\n    .ui-text-input-label {\n        font-size: var(--font-size-s);\n        color: var(--color-text-muted);\n        font-weight: 500;\n    }\n\n    .ui-text-input-field {\n        background: var(--color-bg);\n        color: var(--color-text);\n        border: 1px solid var(--color-border);\n        border-radius: var(--radius-s);\n        padding: var(--spacing-s) var(--spacing-m);\n        font-size: var(--font-size-m);\n        transition: border-color var(--transition-normal);\n        box-sizing: border-box;\n        min-height: 40px;\n    }\n\n    .ui-text-input-field:focus {\n        outline: none;\n        border-color: var(--color-primary);\n        box-shadow: 0 0 0 2px rgba(45, 108, 223, 0.2);\n    }\n\n    .ui-text-input-field:hover:not(:focus) {\n        border-color: var(--color-text-muted);\n    }\n\n    .ui-text-input-field::placeholder {\n        color: var(--color-text-muted);\n        opacity: 0.6;\n    }\n");
+            styleBuilder.AddMarkupContent(14, "\n    .ui-text-input {\n        display: flex;\n        flex-direction: column;\n        gap: var(--spacing-s);\n    }\n\n    .ui-text-input-label {\n        font-size: var(--font-size-s);\n        color: var(--color-text-muted);\n        font-weight: 500;\n    }\n\n    .ui-text-input-field {\n        background: var(--color-bg);\n        color: var(--color-text);\n        border: 1px solid var(--color-border);\n        border-radius: var(--radius-s);\n        padding: var(--spacing-s) var(--spacing-m);\n        font-size: var(--font-size-m);\n        transition: border-color var(--transition-normal);\n        box-sizing: border-box;\n        min-height: 40px;\n    }\n\n    .ui-text-input-field:focus {\n        outline: none;\n        border-color: var(--color-primary);\n        box-shadow: 0 0 0 2px rgba(45, 108, 223, 0.2);\n    }\n\n    .ui-text-input-field:hover:not(:focus) {\n        border-color: var(--color-text-muted);\n    }\n\n    .ui-text-input-field::placeholder {\n        color: var(--color-text-muted);\n        opacity: 0.6;\n    }\n");
         }));
-        __builder.CloseComponent();
+        builder.CloseComponent();
     }
 }
