@@ -169,7 +169,7 @@ public class UserConfigService : HostedService, IRootHostedService, IDisposable
     {
         // A JSON round trip makes the copy, so only members that System.Text.Json serializes carry
         // over.
-        var json = JsonSerializer.Serialize(source, null as JsonSerializerOptions);
+        var json = JsonSerializer.Serialize(source);
         return JsonSerializer.Deserialize<UserConfig>(json) ?? new UserConfig();
     }
 }

@@ -26,8 +26,7 @@ public partial class DebugInfoCard
 
     private async Task Reload()
     {
-        var manifest = await UpdateService.FetchManifestAsync();
-        _manifest = manifest;
+        _manifest = await UpdateService.FetchManifestAsync();
         
         StateHasChanged();
     }

@@ -103,8 +103,7 @@ namespace NopeMode.Components.Pages
             if (time is null)
                 return;
 
-            var value = time.Value;
-            setter(TimeOnly.FromTimeSpan(value));
+            setter(TimeOnly.FromTimeSpan(time.Value));
         }
 
         private void OnStartChanged(ChangeEventArgs e)

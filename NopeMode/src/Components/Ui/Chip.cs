@@ -48,7 +48,7 @@ public class Chip : ComponentBase
         // Blazor omits a boolean attribute when it is false, so only a true value renders
         // "disabled".
         builder.AddAttribute(2, "disabled", Disabled);
-        builder.AddAttribute(3, "onclick", EventCallback.Factory.Create<MouseEventArgs>((object)this, OnClick));
+        builder.AddAttribute(3, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OnClick));
         // An explicit "button" type stops the chip from submitting an enclosing form when clicked.
         builder.AddAttribute(4, "type", "button");
         builder.AddContent(5, ChildContent);

@@ -60,7 +60,7 @@ public class FloatingActionButton : ComponentBase
         builder.AddAttribute(2, "title", Title);
         // A false value omits the attribute, so the button is only disabled when true.
         builder.AddAttribute(3, "disabled", Disabled);
-        builder.AddAttribute(4, "onclick", EventCallback.Factory.Create<MouseEventArgs>((object)this, OnClick));
+        builder.AddAttribute(4, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OnClick));
         builder.AddContent(5, ChildContent);
         builder.CloseElement();
         builder.AddMarkupContent(6, "\n\n");

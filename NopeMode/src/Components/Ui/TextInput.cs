@@ -28,8 +28,7 @@ public class TextInput : ComponentBase
     /// </summary>
     private async Task OnInput(ChangeEventArgs e)
     {
-        EventCallback<string> c = ValueChanged;
-        await c.InvokeAsync(((object?)e.Value)?.ToString());
+        await ValueChanged.InvokeAsync(e.Value?.ToString());
     }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -49,7 +48,7 @@ public class TextInput : ComponentBase
         builder.AddAttribute(9, "value", Value);
         // The callback is created with this component as receiver, so this component re-renders
         // after each input.
-        builder.AddAttribute(10, "oninput", EventCallback.Factory.Create<ChangeEventArgs>((object)this, (Func<ChangeEventArgs, Task>)OnInput));
+        builder.AddAttribute(10, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, OnInput));
 
         builder.CloseElement();
         builder.CloseElement();
