@@ -85,7 +85,7 @@ public class AuthService
         {
             // A 409 is reported as the device limit being reached, so the caller can offer to log
             // out other devices and retry; any other failure returns false with no response.
-            var conflict = (int)response.StatusCode == 409;
+            var conflict = response.StatusCode == System.Net.HttpStatusCode.Conflict;
             return (conflict, null);
         }
 

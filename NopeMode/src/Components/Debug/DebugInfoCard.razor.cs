@@ -16,7 +16,7 @@ public partial class DebugInfoCard
 
     private Shared.UpdateManifest? _manifest;
     /// <summary>
-    /// Item1 is shown as the label and Item2 is a fraction scaled to the bar width, so 0.42 renders
+    /// State is shown as the label and Progress is a fraction scaled to the bar width, so 0.42 renders
     /// as 42%.
     /// </summary>
     private (UpdateState State, double Progress) _progress;
